@@ -128,9 +128,6 @@ namespace UnityEngine
 
     public static class Physics2D
     {
-        // How near a box's edge a ray's origin counts as on it.
-        const float Edge = 1e-4f;
-
         /// <summary>
         /// The nearest box along the ray, with no distance limit. A ray that starts inside a box or on
         /// its edge hits it at distance 0, and boxes on layer 2 (Ignore Raycast) are skipped.
@@ -143,8 +140,8 @@ namespace UnityEngine
             {
                 Vector2 min = (Vector2)box.transform.position - box.size / 2, max = min + box.size;
                 float near = 0, far = float.PositiveInfinity;
-                bool inside = origin.x >= min.x - Edge && origin.x <= max.x + Edge && origin.y >= min.y - Edge && origin.y <= max.y + Edge;
-                if (!inside && !(Slab(origin.x, dir.x, min.x, max.x, ref near, ref far) && Slab(origin.y, dir.y, min.y, max.y, ref near, ref far))) continue;
+                // near starts at 0, so a ray from inside a box or from its edge hits it there.
+                if (!(Slab(origin.x, dir.x, min.x, max.x, ref near, ref far) && Slab(origin.y, dir.y, min.y, max.y, ref near, ref far))) continue;
                 if (best.collider == null || near < best.distance)
                 {
                     best = new RaycastHit2D { collider = box, distance = near, point = origin + dir * near };
