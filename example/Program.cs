@@ -7,6 +7,7 @@ using UnityEngine;
 // The host's part: builds the scene, then for each typed line holds its keys for its frames, at 60
 // frames a second, and prints what the screen shows. The optional argument is the server's address.
 var scene = new Scene();
+if (args.Length > 0) scene.Multiplayer.ServerAddress = args[0];
 var keys = new Dictionary<string, KeyCode> { ["left"] = KeyCode.LeftArrow, ["right"] = KeyCode.RightArrow, ["jump"] = KeyCode.Space, ["g"] = KeyCode.G };
 var clock = Stopwatch.StartNew();
 long frame = 0;

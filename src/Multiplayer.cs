@@ -22,6 +22,7 @@ public class Multiplayer : MonoBehaviour
     private readonly ConcurrentQueue<byte[]> receivedMessages = new ConcurrentQueue<byte[]>();
 
     public TextMeshProUGUI dbg;
+    public string ServerAddress = "gameserver.example";
 
     /// <summary>
     /// Sends per second; MPRenderer also uses it as the interpolation time for remote players.
@@ -185,7 +186,7 @@ public class Multiplayer : MonoBehaviour
         try
         {
             client = new TcpClient();
-            await client.ConnectAsync("gameserver.example", 6062);
+            await client.ConnectAsync(ServerAddress, 6062);
             stream = client.GetStream();
             _connected = true;
 
