@@ -58,8 +58,8 @@ public class PlayerAnimator : MonoBehaviour
         float y = 1 / x;
         // Outline thickness is divided by the body scale so it looks the same on screen whatever
         // the squash.
-        float xOutSize = outlineConstant / y;
-        float yOutSize = outlineConstant / x;
+        float xOutSize = outlineConstant / x;
+        float yOutSize = outlineConstant / y;
 
         // Lifts the body by half its extra height so its bottom stays on the floor.
         PlayerBody.localPosition = new Vector2(0, (y - 1) / 2);

@@ -54,6 +54,23 @@ public class LocalPlayTests : SceneTest
     }
 
     [Fact]
+    public void OutlinesKeepTheirThicknessOnScreenWhateverTheSquash()
+    {
+        PlayerAnimator look = scene.Animator;
+        // Rising fast, falling, then landing.
+        foreach ((bool airborne, float velocityY) in new[] { (true, 20f), (true, -20f), (false, 0f) })
+        {
+            look.Render(airborne, !airborne, velocityY, false, 0);
+            Vector3 body = look.PlayerBody.localScale;
+            for (int i = 0; i < 4; i++)
+            {
+                Vector3 bar = look.PlayerOutlines[i].localScale;
+                Assert.Equal(0.125f, System.Math.Abs(i % 2 == 0 ? bar.y * body.y : bar.x * body.x), 4);
+            }
+        }
+    }
+
+    [Fact]
     public void SunKeepsToTheRightEdgeAndPulsesWithTheMusicWhileTheRaysTurn()
     {
         Transform sun = scene.Background.Sun, rays = scene.Background.Rays, cam = scene.Camera.transform;
