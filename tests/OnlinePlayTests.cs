@@ -29,11 +29,10 @@ public class OnlinePlayTests : SceneTest, IDisposable
         Assert.False(peer.DataAvailable);
         Say(new byte[] { 1, 250 });
         Until(() => peer.DataAvailable);
+        Sent();
         Run(60);
-        Thread.Sleep(200);
-        byte[] sent = new byte[peer.Socket.Available];
-        peer.ReadExactly(sent);
-        Assert.Equal((0, true), (sent.Length % 18, sent.Length / 18 is >= 9 and <= 11));
+        byte[] sent = Sent();
+        Assert.Equal((0, true), (sent.Length % 18, sent.Length / 18 is >= 8 and <= 10));
         Assert.Equal(new byte[] { 17, 114 }, sent[^18..^16]);
         // The last state has the player standing on the floor.
         Assert.Equal(0.5f, BitConverter.ToSingle(sent, sent.Length - 12));
@@ -115,6 +114,15 @@ public class OnlinePlayTests : SceneTest, IDisposable
         peer.ReadExactly(login);
         Assert.Equal(new byte[] { 1, 240 }, login);
         Until(() => scene.Status.text.StartsWith("Connected: True"));
+    }
+
+    // All that the client has sent and not yet been read.
+    byte[] Sent()
+    {
+        Thread.Sleep(200);
+        var sent = new byte[peer.Socket.Available];
+        peer.ReadExactly(sent);
+        return sent;
     }
 
     void Say(params byte[][] packets)
