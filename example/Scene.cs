@@ -11,10 +11,10 @@ public class Scene
     public BGManager Background;
     public Level Level;
     public PlayerScript Player;
-    public PlayerAnimator Animator;
+    public PlayerAnimator Animator => Player.animator;
     public Multiplayer Multiplayer;
     public MPRenderer Remote;
-    public TextMeshProUGUI Status;
+    public TextMeshProUGUI Status => Multiplayer.dbg;
 
     public Scene()
     {
@@ -45,14 +45,13 @@ public class Scene
         Player = Add<PlayerScript>("Player", null);
         Player.gameObject.layer = 2;
         Player.gameObject.AddComponent<BoxCollider2D>();
-        Player.animator = Animator = Look(Player.gameObject, faces);
+        Player.animator = Look(Player.gameObject, faces);
         Player.Effects = new[] { Add<AudioSource>("Jump", Player.transform), Add<AudioSource>("Land", Player.transform) };
         // The level loader puts the player on the spawn point.
         Player.transform.position = Level.Spawnpoint.position;
 
         Multiplayer = Add<Multiplayer>("Network", null);
         Multiplayer.dbg = Add<TextMeshProUGUI>("Status", null);
-        Status = Multiplayer.dbg;
         Remote = Multiplayer.gameObject.AddComponent<MPRenderer>();
         Remote.visualOutput = Child("Remote players", null);
         Remote.visual = new GameObject("Remote player");

@@ -38,13 +38,14 @@ async Task Serve(TcpClient client, string id)
             {
                 byte[] packet = pending.GetRange(1, pending[0]).ToArray();
                 pending.RemoveRange(0, packet.Length + 1);
-                if (packet.Length > 0 && packet[0] == 240)
+                if (packet.Length == 0) continue;
+                if (packet[0] == 240)
                 {
                     lock (players) loggedIn.Add(stream);
                     Console.WriteLine(id + " logged in");
                     Send(stream, 250);
                 }
-                else if (packet.Length > 0 && packet[0] == 114)
+                else if (packet[0] == 114)
                 {
                     Tell(stream, 61, id, packet.Skip(1), loggedIn);
                 }
