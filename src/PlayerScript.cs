@@ -117,7 +117,9 @@ public class PlayerScript : MonoBehaviour
 
     RaycastHit2D? smartFindFloor(Vector2 pos)
     {
-        // Casts only as far as this frame's fall distance; when moving up the ray points up.
+        // Casts only as far as this frame's fall distance, and only while falling, so a ceiling
+        // met on the way up is not taken for a floor.
+        if (velocity.y > 0) return null;
         Vector2 dir = new Vector2(0, velocity.y * Time.deltaTime);
         foreach(Vector2 ray in raycastLocations)
         {
@@ -131,8 +133,8 @@ public class PlayerScript : MonoBehaviour
 
     bool isGrounded(Vector2 pos)
     {
-        // The cast points upward with a 0.1 reach from the bottom corners.
-        Vector2 dir = new Vector2(0, 0.1f);
+        // The cast points down with a 0.1 reach from the bottom corners, to the floor below.
+        Vector2 dir = new Vector2(0, -0.1f);
         foreach (Vector2 ray in raycastLocations)
         {
             RaycastHit2D hit = Physics2D.Raycast(pos + (self.size * ray), dir);

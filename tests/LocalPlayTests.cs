@@ -96,6 +96,13 @@ public class LocalPlayTests : SceneTest
         scene.Player.transform.position = new Vector3(0, 200);
         while (scene.Player.Airborne) Run(1);
         Assert.Equal(0.5f, Player.y);
+        // A ledge overhead, from 0.5 to 0.7: the jump rises through it, lands on its top and stays.
+        var ledge = new GameObject("Ledge").AddComponent<BoxCollider2D>();
+        ledge.transform.position = new Vector2(0, 0.6f);
+        ledge.size = new Vector2(4, 0.2f);
+        Run(1, KeyCode.Space);
+        Run(90);
+        Assert.Equal((1.2f, 2), (Player.y, Sounds("Land")));
         scene.Player.transform.position = new Vector3(6.45f, 0.5f);
         Run(1);
         Assert.False(scene.Player.Airborne);
