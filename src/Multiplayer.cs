@@ -3,6 +3,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using TMPro;
 using UnityEngine;
@@ -20,6 +21,8 @@ public class Multiplayer : MonoBehaviour
 
     private byte[] buffer = new byte[4096 * 2];
     private readonly ConcurrentQueue<byte[]> receivedMessages = new ConcurrentQueue<byte[]>();
+    // The start of a packet that the last chunk cut off, kept until the rest arrives.
+    private byte[] partial = new byte[0];
 
     public TextMeshProUGUI dbg;
     public string ServerAddress = "gameserver.example";
@@ -92,6 +95,8 @@ public class Multiplayer : MonoBehaviour
     {
         while (receivedMessages.TryDequeue(out byte[] msg))
         {
+            msg = partial.Concat(msg).ToArray();
+            partial = new byte[0];
             // A received chunk may hold several packets, each a length byte then that many bytes;
             // the first byte is the type.
             System.Collections.IEnumerator iter = msg.GetEnumerator();
@@ -102,9 +107,13 @@ public class Multiplayer : MonoBehaviour
                 byte size = (byte)iter.Current;
                 // A zero length byte is skipped as padding.
                 if (size == 0) continue;
-                // A packet cut off by the end of the chunk is dropped along with the rest of the
-                // chunk, never kept for the next read.
-                if (size > remaining) break;
+                // A packet cut off by the end of the chunk is kept, from its length byte on, for
+                // the next read to complete.
+                if (size > remaining)
+                {
+                    partial = GetRange(ref msg, msg.Length - remaining - 1, msg.Length - 1);
+                    break;
+                }
                 byte[] pkt = GetRangeFromEnumerator(ref iter, size);
                 remaining -= size;
 
@@ -274,7 +283,7 @@ public class Multiplayer : MonoBehaviour
 
     private void OnApplicationQuit()
     {
-        if (_connected)
+        if (stream != null)
         {
             _connected = false;
             stream.Close();

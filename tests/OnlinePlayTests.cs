@@ -79,19 +79,23 @@ public class OnlinePlayTests : SceneTest, IDisposable
     }
 
     [Fact]
-    public void ParserSkipsZeroLengthsAndDropsCutOffAndShortPackets()
+    public void ParserSkipsZeroLengthsJoinsSplitPacketsAndDropsShortOnes()
     {
         Connect();
         Say(new byte[] { 0, 0 }, State("A", 1, 1, 0, 0, 0, 0, 0));
         Until(() => Remotes.Count == 1);
-        // B's packet is cut off by the end of the read.
-        Say(State("A", 2, 1, 0, 0, 0, 0, 0), State("B", 1, 1, 0, 0, 0, 0, 0)[..10]);
+        // B's packet is split across two reads.
+        byte[] b = State("B", 4, 1, 0, 0, 0, 0, 0);
+        Say(State("A", 2, 1, 0, 0, 0, 0, 0), b[..10]);
         Until(() => Remotes[0].position.x == 2);
+        Say(b[10..]);
+        Until(() => Remotes.Count == 2);
+        Assert.Equal(4, Remotes[1].position.x);
         // Type 61 with a 20-byte id, in a packet of 4 bytes.
         Say(new byte[] { 4, 61, 20, 67, 67 }, State("A", 3, 1, 0, 0, 0, 0, 0));
         Until(() => Remotes[0].position.x == 3);
-        Assert.Equal(1, MPRenderer.ClientCount);
-        Say(Leave("A"));
+        Assert.Equal(2, MPRenderer.ClientCount);
+        Say(Leave("A"), Leave("B"));
         Until(() => Remotes.Count == 0);
     }
 
