@@ -46,12 +46,12 @@ public class BGManager : MonoBehaviour
 
         // One cycle per beat: at 132 BPM, t * 2.2 wraps every 0.4545 s and OutQuint eases that
         // phase from 0 to 1.
-        float inQuint = OutQuint(((t * (MusicBPM / 60)) % 1));
+        float outQuint = OutQuint(((t * (MusicBPM / 60)) % 1));
         // One cycle every two beats, offset by half a cycle so this pulse is out of phase with the
         // face bob.
-        float inExpo = OutExpo((t * (MusicBPM / 120) + 0.5f) % 1);
+        float outExpo = OutExpo((t * (MusicBPM / 120) + 0.5f) % 1);
         
-        SunFace.localPosition = new Vector2(0, -0.05f + 0.1f * inQuint);
-        Sun.localScale = new Vector3(0.85f, 0.85f) - new Vector3(0.05f, 0.05f) * inExpo;
+        SunFace.localPosition = new Vector2(0, -0.05f + 0.1f * outQuint);
+        Sun.localScale = new Vector3(0.85f, 0.85f) - new Vector3(0.05f, 0.05f) * outExpo;
     }
 }
