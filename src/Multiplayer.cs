@@ -151,13 +151,13 @@ public class Multiplayer : MonoBehaviour
 
                     case 77:
                         if (pkt.Length < 2) break;
-                        int pidLen2 = pkt[1];
-                        if (pkt.Length < pidLen2 + 2) break;
-                        string pid2 = Encoding.UTF8.GetString(GetRange(ref pkt, 2, pidLen2 + 1));
+                        int leftPidLen = pkt[1];
+                        if (pkt.Length < leftPidLen + 2) break;
+                        string leftPid = Encoding.UTF8.GetString(GetRange(ref pkt, 2, leftPidLen + 1));
 
-                        Debug.Log($"Client ID {pid2} disconnected.");
+                        Debug.Log($"Client ID {leftPid} disconnected.");
 
-                        MPRenderer.RemoveClient(pid2);
+                        MPRenderer.RemoveClient(leftPid);
 
                         break;
 
