@@ -181,7 +181,7 @@ public class Multiplayer : MonoBehaviour
 
             // Type 114 followed by player data; the length byte goes in front last, so it counts
             // the type byte: 1 + 17 = 18.
-            List<byte> data = new List<byte> { (byte)114 };
+            List<byte> data = new List<byte> { 114 };
 
             InsertPlayerData(ref data);
 
@@ -243,8 +243,6 @@ public class Multiplayer : MonoBehaviour
                     _connected = false;
                     break;
                 }
-
-                string msg = Encoding.ASCII.GetString(buffer, 0, bytesRead);
 
                 byte[] received = new byte[bytesRead];
                 Buffer.BlockCopy(buffer, 0, received, 0, bytesRead);
